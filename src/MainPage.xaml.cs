@@ -159,7 +159,7 @@ public partial class MainPage : ContentPage
     /// </summary>
     private async void WebView_Navigated(object sender, WebNavigatedEventArgs e)
     {
-        Console.WriteLine("navigated " + e.Result.ToString());
+        Console.WriteLine("navigated " + e.Result);
         switch (e.Result)
         {
             case WebNavigationResult.Timeout:
@@ -194,7 +194,7 @@ public partial class MainPage : ContentPage
         // Script errors are swallowed so a navigation never crashes the page.
         try
         {
-           string? result = await wv.EvaluateJavaScriptAsync(GetToggleScript());
+           await wv.EvaluateJavaScriptAsync(GetToggleScript());
         }
         catch (Exception)
         {
