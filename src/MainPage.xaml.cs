@@ -18,7 +18,7 @@ public partial class MainPage : ContentPage
     /// Whether the bottom bar is shown. False matches the XAML start state, where the nav bar and
     /// both arrows are hidden and the web view spans both rows.
     /// </summary>
-    bool barsV = false;
+    bool barsVisible = false;
     /// <summary>
     /// Builds the script run after every navigation. It acts only when the page has an element with
     /// id scorm_object whose document is already complete.
@@ -172,7 +172,7 @@ public partial class MainPage : ContentPage
         // An arrow shows only when the bar is on and history allows that direction. IsEnabled
         // keeps that history state for the circle toggle.
         Lbb.IsEnabled = wv.CanGoBack;
-        if (Lbb.IsEnabled & barsV)
+        if (Lbb.IsEnabled & barsVisible)
         {
             Lbb.IsVisible = true;
         }
@@ -181,7 +181,7 @@ public partial class MainPage : ContentPage
             Lbb.IsVisible = false;
         }
         Lbf.IsEnabled = wv.CanGoForward;
-        if (Lbf.IsEnabled & barsV)
+        if (Lbf.IsEnabled & barsVisible)
         {
             Lbf.IsVisible = true;
         }
@@ -222,10 +222,10 @@ public partial class MainPage : ContentPage
     /// </summary>
     private void TapGestureRecognizer_circle_Tapped(object sender, TappedEventArgs e)
     {
-        barsV = !barsV;
-        Console.WriteLine(barsV);
-        Shell.SetNavBarIsVisible(this, barsV);
-        if (barsV)
+        barsVisible = !barsVisible;
+        Console.WriteLine(barsVisible);
+        Shell.SetNavBarIsVisible(this, barsVisible);
+        if (barsVisible)
         {
             myGrid.SetRowSpan(rfv, 1);
             Lbb.IsVisible = Lbb.IsEnabled;
